@@ -1,0 +1,34 @@
+using HarmonyLib;
+using Il2CppScheduleOne;
+using Il2CppScheduleOne.DevUtilities;
+using Il2CppScheduleOne.Money;
+using Il2CppScheduleOne.NPCs;
+using Il2CppScheduleOne.NPCs.Behaviour;
+using Il2CppScheduleOne.NPCs.Relation;
+using MelonLoader;
+using UnityEngine;
+
+using System;
+using System.Linq;
+
+
+namespace WelteNia
+{
+    /// <summary>
+    /// Fits any target; Inherited = false keeps derived types and overrides from reporting a base's
+    /// notice.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All, Inherited = false)]
+    internal sealed class SourceNoticeAttribute : Attribute
+    {
+        public SourceNoticeAttribute(string notice)
+        {
+            Notice = notice;
+        }
+
+        /// <summary>
+        /// Only the constructor sets this.
+        /// </summary>
+        public string Notice { get; }
+    }
+}
