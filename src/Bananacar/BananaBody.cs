@@ -1,7 +1,5 @@
 using MelonLoader;
 using Chassis.Api;
-using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Equipping;
 using Il2CppScheduleOne.Vehicles;
 using UnityEngine;
 

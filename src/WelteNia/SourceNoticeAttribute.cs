@@ -1,10 +1,5 @@
 using HarmonyLib;
 using Il2CppScheduleOne;
-using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Money;
-using Il2CppScheduleOne.NPCs;
-using Il2CppScheduleOne.NPCs.Behaviour;
-using Il2CppScheduleOne.NPCs.Relation;
 using MelonLoader;
 using UnityEngine;
 
