@@ -1,4 +1,3 @@
-using MelonLoader;
 using Chassis.Api;
 using Il2CppScheduleOne.Vehicles;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Il2CppScheduleOne.Vehicles;
-using Chassis.Api;
 using UnityEngine;
 
 namespace Bananacar;

@@ -6,7 +6,7 @@ using UnityEngine;
 [assembly: MelonInfo(typeof(Bananacar.BananacarMod), "Bananacar", "1.0.0", "WelteNia")]
 [assembly: MelonGame("TVGS", "Schedule I")]
 
-// PURPOSE: Add one custom vehicle to the deployed Schedule I game without editing game assets.
+// Adds one custom vehicle to the deployed Schedule I game without editing game assets.
 namespace Bananacar;
 
 /// <summary>

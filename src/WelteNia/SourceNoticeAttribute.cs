@@ -1,10 +1,4 @@
-using HarmonyLib;
-using Il2CppScheduleOne;
-using MelonLoader;
-using UnityEngine;
-
 using System;
-using System.Linq;
 
 
 namespace WelteNia
