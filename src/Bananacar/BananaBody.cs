@@ -111,8 +111,8 @@ internal static partial class BananaBody
 
         var profile = new ChassisProfile
         {
-            Code = "weltenia_bananacar",
-            Horn = new HornProfile { Clip = "bananacar_squeak", Position = new Vector3(0, 0.06f, 2) },
+            Code = BananacarMod.Code,
+            Horn = new HornProfile { Clip = BananacarMod.Horn, Position = new Vector3(0, 0.06f, 2) },
             Lamps = new LampProfile(),
             AutoLights = true
         };
