@@ -133,10 +133,10 @@ internal static partial class BananaBody
         {
             // Side 0 is left (negative x), so index 0 of each lamp array is the left lamp.
             var sign = side == 0 ? -1f : 1f;
-            Block(root, "Leaf green side step", new Vector3(sign * 0.935f, -0.25f, -0.09f), new Vector3(LeafSeatLift, 0.075f, 1.31f), stalk);
-            Block(root, "Rear bumper bracket", new Vector3(sign * 0.43f, -0.15f, -2.165f), new Vector3(RearSeatLift, 0.15f, 0.47f), ink);
+            Block(root, "Leaf green side step", new Vector3(sign * 0.935f, -0.25f, -0.09f), new Vector3(0.115f, 0.075f, 1.31f), stalk);
+            Block(root, "Rear bumper bracket", new Vector3(sign * 0.43f, -0.15f, -2.165f), new Vector3(0.14f, 0.15f, 0.47f), ink);
             Block(root, "Headlamp shell", new Vector3(sign * 0.36f, 0.03f, 2.27f), new Vector3(0.31f, 0.21f, 0.20f), ink);
-            headMeshes[side] = Block(root, "Headlamp", new Vector3(sign * 0.36f, 0.03f, 2.38f), new Vector3(0.24f, RearSeatLift, 0.035f), lens);
+            headMeshes[side] = Block(root, "Headlamp", new Vector3(sign * 0.36f, 0.03f, 2.38f), new Vector3(0.24f, 0.14f, 0.035f), lens);
             tailMeshes[side] = Block(root, "Tail lamp", new Vector3(sign * 0.49f, -0.1f, -2.36f), new Vector3(0.22f, 0.13f, 0.04f), tail);
             reverseMeshes[side] = Block(root, "Reverse lamp", new Vector3(sign * 0.341f, -0.1f, -2.44f), new Vector3(0.056f, 0.068f, 0.033f), reverse);
             var indicatorName = side == 0 ? "BananaIndicatorLeft" : "BananaIndicatorRight";
@@ -418,7 +418,7 @@ internal static partial class BananaBody
                 var absAcross = Mathf.Abs(across);
                 var midrib = along - (0.22f * absAcross - 0.068f * absAcross * absAcross);
                 var veinPhase = midrib * 11.6f + 0.06f * Mathf.Sin(across * 3.3f + 20f * along);
-                var vein = Falloff(Mathf.Abs(veinPhase - Mathf.Round(veinPhase)), 0.014f, LeafSeatLift)
+                var vein = Falloff(Mathf.Abs(veinPhase - Mathf.Round(veinPhase)), 0.014f, 0.115f)
                     * (0.44f + 0.56f * (1f - absAcross));
                 vein *= 1f - 0.42f * (1f - Falloff(absAcross, 0.86f, 1f)) * Falloff(along, 0.08f, 0.18f);
                 var midribLine = Falloff(absAcross, 0.009f, 0.055f - 0.028f * along) * (1f - 0.54f * along);

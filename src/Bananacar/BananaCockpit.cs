@@ -140,7 +140,7 @@ internal static class BananaCockpit
         Vector3 centre = new(.037f, .439f, GaugeFaceZ + .001f);
         foreach (Vector2 point in rim) vertices.Add(centre + new Vector3(point.x * .96f, point.y * .89f, 0));
         foreach (Vector2 point in rim) vertices.Add(centre + new Vector3(point.x, point.y, .014f));
-        foreach (Vector2 point in rim) vertices.Add(centre + new Vector3(point.x * .80f, point.y * ButtonFaceZ, .130f));
+        foreach (Vector2 point in rim) vertices.Add(centre + new Vector3(point.x * .80f, point.y * .78f, .130f));
         int count = rim.Length;
         for (int i = 0; i < count; i++)
         {
