@@ -32,9 +32,9 @@ internal static partial class BananaBody
                     continue;
                 }
 
-                var nextLateral = (side + 1) % Sides;
+                var nextSide = (side + 1) % Sides;
                 Quad(faces[side % 6 == 2 ? 1 : 0], ring * Sides + side, (ring + 1) * Sides + side,
-                    (ring + 1) * Sides + nextLateral, ring * Sides + nextLateral);
+                    (ring + 1) * Sides + nextSide, ring * Sides + nextSide);
             }
         }
 

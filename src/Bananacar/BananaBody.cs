@@ -45,8 +45,8 @@ internal static partial class BananaBody
 
         var body = car.transform;
         var model = car.vehicleModel.transform;
-        var paint = Shader.Find("Universal Render Pipeline/Lit");
-        if (paint == null)
+        var lit = Shader.Find("Universal Render Pipeline/Lit");
+        if (lit == null)
         {
             throw new System.InvalidOperationException("The URP Lit shader is unavailable for the peel.");
         }
@@ -54,12 +54,12 @@ internal static partial class BananaBody
         var wheels = car.GetComponentsInChildren<Wheel>(true);
         // This runs before the shell exists, so none of the banana's own renderers are hidden.
         // Inactive children are included.
-        foreach (var mesh in car.GetComponentsInChildren<MeshRenderer>(true))
+        foreach (var renderer in car.GetComponentsInChildren<MeshRenderer>(true))
         {
             var wheelMesh = false;
             foreach (var wheel in wheels)
             {
-                if (wheel.wheelModel != null && mesh.transform.IsChildOf(wheel.wheelModel))
+                if (wheel.wheelModel != null && renderer.transform.IsChildOf(wheel.wheelModel))
                 {
                     wheelMesh = true;
                     break;
@@ -69,7 +69,7 @@ internal static partial class BananaBody
             // Hide the stock body; only the wheels stay visible.
             if (!wheelMesh)
             {
-                mesh.enabled = false;
+                renderer.enabled = false;
             }
         }
 
@@ -80,33 +80,33 @@ internal static partial class BananaBody
         // shell's local space land at the same car-local points while still following the model.
         shell.transform.SetParent(model, true);
 
-        var ripe = Paint("Ripe peel", "FFD236", shader: paint);
-        var ribs = Paint("Peel ribs", "F2AD25", shader: paint);
-        var freckles = Paint("Peel freckles", "CA912F", shader: paint);
-        var stem = Paint("Green neck", "9CBA3D", shader: paint);
-        var stalk = Paint("Stalk", "58743D", shader: paint);
-        var shoot = Paint("Dried tip", "473621", shader: paint);
-        var flesh = Paint("Inside the peel", "D6AB5A", shader: paint);
+        var ripe = Paint("Ripe peel", "FFD236", shader: lit);
+        var ribs = Paint("Peel ribs", "F2AD25", shader: lit);
+        var freckles = Paint("Peel freckles", "CA912F", shader: lit);
+        var stem = Paint("Green neck", "9CBA3D", shader: lit);
+        var stalk = Paint("Stalk", "58743D", shader: lit);
+        var shoot = Paint("Dried tip", "473621", shader: lit);
+        var flesh = Paint("Inside the peel", "D6AB5A", shader: lit);
         // This order fixes BuildPeel's submesh indices: 0 ripe, 1 ribs, 2 freckles, 3 green neck,
         // 4 stalk, 5 dried tip, 6 flesh.
         var layers = new[] { ripe, ribs, freckles, stem, stalk, shoot, flesh };
-        var ink = Paint("Scrapyard black", "242625", shader: paint);
-        var leaf = Paint("Banana leaf", "669733", 0.38f, paint);
-        var shadowedLeaf = Paint("Folded leaf", "456D35", 0.35f, paint);
+        var ink = Paint("Scrapyard black", "242625", shader: lit);
+        var leaf = Paint("Banana leaf", "669733", 0.38f, lit);
+        var shadowedLeaf = Paint("Folded leaf", "456D35", 0.35f, lit);
         // A white base colour leaves the vein texture untinted on the upper face, while the
         // underside tints it.
-        var leafTop = Paint("Banana leaf blade", "FFFFFF", 0.32f, paint);
-        var leafUnderside = Paint("Banana leaf underside", "C0D4AA", 0.24f, paint);
+        var leafTop = Paint("Banana leaf blade", "FFFFFF", 0.32f, lit);
+        var leafUnderside = Paint("Banana leaf underside", "C0D4AA", 0.24f, lit);
         var leafVeins = MakeLeafTexture();
         leafTop.SetTexture("_BaseMap", leafVeins);
         leafUnderside.SetTexture("_BaseMap", leafVeins);
         var leafFaces = new[] { leafTop, leafUnderside };
-        var bolt = Paint("Bolt heads", "91968C", 0.48f, paint);
-        var lens = Paint("Headlamp lens", "FFF0B7", 0.5f, paint);
-        var tail = Paint("Tail lamp lens", "AB3326", 0.5f, paint);
-        var indicator = Paint("Indicator lens", "BC6A20", 0.53f, paint);
-        var reverse = Paint("Reverse lamp lens", "D6DABE", 0.45f, paint);
-        var plate = Paint("Plate enamel", "FFF2B3", 0.55f, paint);
+        var bolt = Paint("Bolt heads", "91968C", 0.48f, lit);
+        var lens = Paint("Headlamp lens", "FFF0B7", 0.5f, lit);
+        var tail = Paint("Tail lamp lens", "AB3326", 0.5f, lit);
+        var indicator = Paint("Indicator lens", "BC6A20", 0.53f, lit);
+        var reverse = Paint("Reverse lamp lens", "D6DABE", 0.45f, lit);
+        var plate = Paint("Plate enamel", "FFF2B3", 0.55f, lit);
         var root = shell.transform;
 
         var profile = new ChassisProfile
@@ -266,13 +266,13 @@ internal static partial class BananaBody
             var (z, y, rx, ry) = Rings[ring];
             // End rings stand in as their own missing neighbour, so the slope still spans one real
             // step.
-            var neighbour = Rings[Mathf.Max(0, ring - 1)];
+            var previous = Rings[Mathf.Max(0, ring - 1)];
             var following = Rings[Mathf.Min(Rings.Length - 1, ring + 1)];
             // Blend is 0 for rings at z >= -1.92 and 1 for z <= -2.24. Only the upturned rear
             // tilts its cross-section along the slope between neighbours; the other rings stay
             // upright.
             var blend = Mathf.InverseLerp(-1.92f, -2.24f, z);
-            var normalAngle = Mathf.Atan2(neighbour.y - following.y, following.z - neighbour.z) * blend;
+            var normalAngle = Mathf.Atan2(previous.y - following.y, following.z - previous.z) * blend;
             var normal = new Vector3(0, Mathf.Cos(normalAngle), Mathf.Sin(normalAngle));
             var centre = new Vector3(0, y, z);
             for (var side = 0; side < Sides; side++)
@@ -280,13 +280,13 @@ internal static partial class BananaBody
                 // Side 0 is the top of the ring and sides increase toward +x, 12° apart.
                 var angle = side * Mathf.PI * 2f / Sides;
                 // A subtle waviness makes the continuous mesh read as peeled banana skin rather than a cylinder.
-                var broken = 1f + 0.038f * Mathf.Cos(angle * 5f);
+                var waviness = 1f + 0.038f * Mathf.Cos(angle * 5f);
                 // cos(5·angle) gives five lobes around the ring, each changing the radius by up to
                 // 3.8%.
-                var lateral = Vector3.right * (rx * Mathf.Sin(angle) * broken);
-                var vertical = normal * (ry * Mathf.Cos(angle) * broken);
+                var lateral = Vector3.right * (rx * Mathf.Sin(angle) * waviness);
+                var vertical = normal * (ry * Mathf.Cos(angle) * waviness);
                 // The vertex index is ring * Sides + side: 25 rings give 750 vertices. The last
-                // side wraps to side 0 through nextLateral.
+                // side wraps to side 0 through nextSide.
                 vertices.Add(centre + lateral + vertical);
             }
         }
@@ -297,9 +297,9 @@ internal static partial class BananaBody
             {
                 // Sides 0–5 and 24–29 (72° either side of the top) are skipped on strips 11–16,
                 // leaving the seat opening.
-                var crownStart = side < OpeningHalf || side >= Sides - OpeningHalf;
+                var crown = side < OpeningHalf || side >= Sides - OpeningHalf;
                 var middle = ring >= OpeningStart && ring < OpeningEnd;
-                if (middle && crownStart)
+                if (middle && crown)
                 {
                     continue;
                 }
@@ -311,19 +311,19 @@ internal static partial class BananaBody
                     continue;
                 }
 
-                var nextLateral = (side + 1) % Sides;
-                var clean = 0;
+                var nextSide = (side + 1) % Sides;
+                var submesh = 0;
                 // Ribs every sixth side, scattered freckles, then green neck, stalk and dried tips toward the ends.
-                if (side % 6 == 2) clean = 1;
-                if (((ring - 4) * 17 + side * 11) % 79 == 3 && ring > 6 && ring < Rings.Length - 3) clean = 2;
+                if (side % 6 == 2) submesh = 1;
+                if (((ring - 4) * 17 + side * 11) % 79 == 3 && ring > 6 && ring < Rings.Length - 3) submesh = 2;
                 // && binds before ||, so this is ring < 7 or (ring 7 and side % 6 < 2). Later
                 // assignments override earlier ones, so the ends never show ribs or freckles.
-                if (ring < 7 || ring == 7 && side % 6 < 2) clean = ring < 4 ? 4 : 3;
+                if (ring < 7 || ring == 7 && side % 6 < 2) submesh = ring < 4 ? 4 : 3;
                 // Rings.Length - 2 is the last strip, joining rings 23 and 24.
-                if (ring == 0 || ring == Rings.Length - 2) clean = 5; // bow and stern caps
+                if (ring == 0 || ring == Rings.Length - 2) submesh = 5; // bow and stern caps
 
-                Quad(faces[clean], ring * Sides + side, (ring + 1) * Sides + side,
-                    (ring + 1) * Sides + nextLateral, ring * Sides + nextLateral);
+                Quad(faces[submesh], ring * Sides + side, (ring + 1) * Sides + side,
+                    (ring + 1) * Sides + nextSide, ring * Sides + nextSide);
             }
         }
 

@@ -136,7 +136,7 @@ internal static class BananaCockpit
             new Vector2(-.193f, -.088f), new Vector2(-.231f, -.042f), new Vector2(-.227f, .042f),
             new Vector2(-.182f, .081f), new Vector2(.171f, .081f), new Vector2(.225f, .045f),
             new Vector2(.231f, -.033f), new Vector2(.199f, -.088f) };
-        var vertices = new List<Vector3>(); var faceTop = new List<int>(); var faceBottom = new List<int>(); var side = new List<int>();
+        var vertices = new List<Vector3>(); var face = new List<int>(); var bezelBand = new List<int>(); var side = new List<int>();
         Vector3 centre = new(.037f, .439f, GaugeFaceZ + .001f);
         foreach (Vector2 point in rim) vertices.Add(centre + new Vector3(point.x * .96f, point.y * .89f, 0));
         foreach (Vector2 point in rim) vertices.Add(centre + new Vector3(point.x, point.y, .014f));
@@ -146,15 +146,15 @@ internal static class BananaCockpit
         {
             // Fans from vertex 0, giving count - 2 triangles (6 for 8 points). The rear fan on
             // ring 2 has reversed winding, so it faces the other way.
-            if (i > 0 && i < count - 1) { faceTop.AddRange(new[] { 0, i, i + 1 }); side.AddRange(new[] { count * 2, count * 2 + i + 1, count * 2 + i }); }
+            if (i > 0 && i < count - 1) { face.AddRange(new[] { 0, i, i + 1 }); side.AddRange(new[] { count * 2, count * 2 + i + 1, count * 2 + i }); }
             // Wraps 7 back to 0 to close the bezel and side bands.
             int next = (i + 1) % count;
-            faceBottom.AddRange(new[] { i, i + count, next + count, i, next + count, next });
+            bezelBand.AddRange(new[] { i, i + count, next + count, i, next + count, next });
             side.AddRange(new[] { i + count, i + count * 2, next + count * 2, i + count, next + count * 2, next + count });
         }
         // Submesh 0 is the face, 1 is the bezel between rings 0 and 1, and 2 is the sides and
         // back.
-        BananaBody.MeshPart(body, "Banana instrument cluster", vertices, new List<int>[] { faceTop, faceBottom, side }, new[] { dial, bezel, dial }, null);
+        BananaBody.MeshPart(body, "Banana instrument cluster", vertices, new List<int>[] { face, bezelBand, side }, new[] { dial, bezel, dial }, null);
 
         // The fourteen points are read as seven pairs forming a strip.
         Vector2[] emblem = new[] {
@@ -243,9 +243,9 @@ internal static class BananaCockpit
     /// negative, so the mirror's forward points away from the eye. If the two vectors are opposite,
     /// the sum is zero and no direction is defined.
     /// </summary>
-    private static Vector3 AngleTowardCockpit(Vector3 housing, Vector3 rearward, ref Cockpit cockpit)
+    private static Vector3 AngleTowardCockpit(Vector3 pivot, Vector3 rearward, ref Cockpit cockpit)
     {
-        Vector3 toEye = cockpit.eye - housing;
+        Vector3 toEye = cockpit.eye - pivot;
         Vector3 direction = toEye.normalized + rearward.normalized;
         return Quaternion.LookRotation(-direction.normalized, Vector3.up).eulerAngles;
     }

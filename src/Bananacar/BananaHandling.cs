@@ -41,7 +41,7 @@ internal static class BananaHandling
             Vector3 current = root.InverseTransformPoint(
                 collider.transform.TransformPoint(collider.center));
             // Decided from the position before the move.
-            bool prefront = current.z > centre;
+            bool wasFront = current.z > centre;
             // Each wheel moves 85 mm outward. With a centre of 0, a wheel at z 1.40 moves to
             // 1.176. Mathf.Sign(0) is 1, so a centred wheel would move toward +x.
             Vector3 target = new(
@@ -54,7 +54,7 @@ internal static class BananaHandling
             if (!collider.transform.IsChildOf(wheel.transform)) collider.transform.position += delta;
             WheelFrictionCurve grip = collider.sidewaysFriction;
             // Front grip is multiplied by 1.40, rear grip by 1.25.
-            grip.stiffness *= prefront ? 1.40f : 1.25f;
+            grip.stiffness *= wasFront ? 1.40f : 1.25f;
             collider.sidewaysFriction = grip;
         }
 
