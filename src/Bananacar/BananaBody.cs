@@ -176,10 +176,10 @@ internal static partial class BananaBody
             BuildSeatSupport(root, stemBase, stalk, shadowedLeaf);
             BuildLeaf(root, "Leaf cushion",
                 stemBase + new Vector3(0, -0.027f, -0.18f), Quaternion.Euler(-90f, 180f, 0f),
-                0.48f, 0.45f, Mathf.Sign(lean), 0.006f, leafFaces);
+                0.48f, 0.45f, lean, 0.006f, leafFaces);
             BuildLeaf(root, "Leaf backrest",
                 stemBase + new Vector3(0, -0.035f, -0.183f), Quaternion.Euler(-11f, 0f, 0f),
-                0.51f, 0.55f, Mathf.Sign(lean), 0.035f, leafFaces);
+                0.51f, 0.55f, lean, 0.035f, leafFaces);
 
             Transform steering = null;
             // Only the driver seat gets a wheel; the other seats pass null steering to FitSeat.
